@@ -113,7 +113,7 @@ namespace IslaDiablito {
             using (icono)
             {
                 Sombra(g, icono);
-                using (SolidBrush color2 = new SolidBrush(color)) g.FillPath(color2, icono);
+                using (SolidBrush relleno = new SolidBrush(color)) g.FillPath(relleno, icono);
             }
             // A lone dot draws only the icon.
             if (texto == ".") return;                       // punto = solo ese estado, sin cifra
@@ -130,7 +130,7 @@ namespace IslaDiablito {
                     borde.LineJoin = LineJoin.Round;
                     g.DrawPath(borde, cifra);
                 }
-                using (SolidBrush color2 = new SolidBrush(colorTexto)) g.FillPath(color2, cifra);
+                using (SolidBrush relleno = new SolidBrush(colorTexto)) g.FillPath(relleno, cifra);
             }
         }
         // Halo grueso y semitransparente para que la cifra y el icono se lean sobre el mapa.
